@@ -150,9 +150,8 @@ namespace UpdateBot2
             var pass1 = string.Empty;
             foreach (var c in verChunk)
             {
-                // char.IsNumber also accepts non-ASCII numerals, which int.Parse in CompareTo may
-                // reject.
-                if (char.IsNumber(c))
+                // Only the ASCII digits 0 to 9, which int.Parse in CompareTo accepts.
+                if (c >= '0' && c <= '9')
                 {
                     sb.Append(c);
 

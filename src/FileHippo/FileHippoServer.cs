@@ -53,6 +53,11 @@ namespace UpdateBot2.FileHippo
 
             foreach (HtmlNode e in results)
             {
+                if (rdt.Count >= limit)
+                {
+                    break;
+                }
+
                 String y = e.SelectSingleNode("./tr/td/h2/a").GetAttributeValue("href", String.Empty);
                 Uri z = new Uri(ROOT, y);
 

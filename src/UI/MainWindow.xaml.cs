@@ -121,6 +121,7 @@ namespace UpdateBot2.UI
                     // state starts from zero.
                     TaskbarItemInfo.ProgressState = TaskbarItemProgressState.None;
                     TaskbarItemInfo.ProgressValue = 0d;
+                    DownloadRate = 0L;
                     break;
             }
         }
@@ -262,6 +263,7 @@ namespace UpdateBot2.UI
                 // ProgressPercentage runs from 0 to 100 while the taskbar expects 0 to 1, so 45
                 // becomes 0.45.
                 TaskbarItemInfo.ProgressValue = downloadEvent.ProgressPercentage / 100d;
+                DownloadRate = (long)(downloadEvent.BytesReceived / (DateTime.Now - item.WhenStarted).TotalSeconds);
             }));
         }
 
@@ -322,6 +324,13 @@ namespace UpdateBot2.UI
             {
                 LoadUpdateCheckerPage(StartUpURL);
             }
+        }
+
+        private void SettingsButton_Click(object sender, RoutedEventArgs e)
+        {
+            SettingsWindow settings = new SettingsWindow();
+            settings.Owner = this;
+            settings.ShowDialog();
         }
 
         private void CheckAllButton_Click(object sender, RoutedEventArgs e)
