@@ -84,15 +84,15 @@ namespace UpdateBot2
             var othercnt = otherobj.Count;
 
             // The loop runs over the longer slot count; the first differing slot decides the
-            // result, ranked as -1, 0 or 1 by int.CompareTo.
+            // result, ranked as -1, 0 or 1 by long.CompareTo.
             var mx = Math.Max(cnt, othercnt);
 
             for (int i = 0; i < mx; ++i)
             {
                 // Slots missing on the shorter side count as zero, so "1.2" and "1.2.0" compare
                 // equal and "1.2" is less than "1.2.1".
-                var slotvalThis = (i < cnt) ? int.Parse(thisobj.VersionSlots[i]) : 0;
-                var slotvalOther = (i < othercnt) ? int.Parse(otherobj.VersionSlots[i]) : 0;
+                var slotvalThis = (i < cnt) ? long.Parse(thisobj.VersionSlots[i]) : 0L;
+                var slotvalOther = (i < othercnt) ? long.Parse(otherobj.VersionSlots[i]) : 0L;
 
                 if (slotvalThis != slotvalOther)
                     return slotvalThis.CompareTo(slotvalOther);
@@ -150,7 +150,7 @@ namespace UpdateBot2
             var pass1 = string.Empty;
             foreach (var c in verChunk)
             {
-                // Only the ASCII digits 0 to 9, which int.Parse in CompareTo accepts.
+                // Only the ASCII digits 0 to 9, which long.Parse in CompareTo accepts.
                 if (c >= '0' && c <= '9')
                 {
                     sb.Append(c);

@@ -31,6 +31,7 @@ namespace UpdateBot2.Tests
             Assert.Equal("Mozilla", firefox.Publisher);
             Assert.Equal("0.29MB", firefox.HumanFileSize);
             Assert.Single(_server.Search("firefox", 1));
+            Assert.Equal("Java 8 Update 77", ((FileHippoSearchResult)_server.Search("java", 10)[0]).Title);
         }
 
         [Fact]
@@ -54,6 +55,8 @@ namespace UpdateBot2.Tests
             Assert.Equal("VideoLAN", row.Publisher);
             Assert.Equal("2da3231bdcba6b9403fb8ad026920055", row.MD5CheckSum);
             Assert.Equal("http://filehippo.com/download_vlc/file/", row.DownloadURI.AbsoluteUri);
+            row.IsChecked = false;
+            Assert.False(row.IsChecked);
         }
 
         [Fact]
@@ -63,6 +66,7 @@ namespace UpdateBot2.Tests
 
             Assert.Equal(new[] { "http://filehippo.com/download_firefox/tech/", "http://filehippo.com/download_ccleaner/tech/" }, pages.Select(p => p.ID));
             Assert.Equal(new[] { "Firefox 45.0.2", "CCleaner 5.16.5551" }, pages.Select(p => _server.GetDownloadTarget(p).Title));
+            Assert.Empty(_server.ParseUpdateCheckerPage(new Uri("http://update.filehippo.com/update/check/?vlc=2.2.2")));
             Assert.Throws<WebException>(() => _server.ParseUpdateCheckerPage(new Uri("http://update.filehippo.com/update/nothing/")));
         }
 
@@ -73,7 +77,6 @@ namespace UpdateBot2.Tests
             try
             {
                 FileHippoDataGridItem row = new FileHippoDataGridItem(_server.GetDownloadTarget(new DownloadResourceIdentifier("http://filehippo.com/download_firefox/tech/")) as FileHippoDownload);
-                row.PropertyChanged += (sender, e) => { };
                 AutoResetEvent completed = new AutoResetEvent(false);
                 _server.HippoClient.DownloadProgressChanged += (sender, e) => (e.UserState as FileHippoDataGridItem).DownloadProgress = e.ProgressPercentage;
                 _server.HippoClient.DownloadFileCompleted += (sender, e) => completed.Set();
@@ -102,12 +105,12 @@ namespace UpdateBot2.Tests
             String list = Path.GetTempFileName();
             try
             {
-                File.WriteAllLines(list, new[] { "http://filehippo.com/download_vlc/tech/", "http://filehippo.com/download_winrar/", "http://example.com/download_firefox/", "not a page" });
+                File.WriteAllLines(list, new[] { "http://filehippo.com/download_vlc/tech/", "http://filehippo.com/download_winrar/", "http://filehippo.com/download_ccleaner", "http://example.com/download_firefox/", "not a page" });
 
                 List<String> pages = File.ReadAllLines(list).Where(FileHippoServer.IsValidProgramPage).Select(l => FileHippoServer.GetTechnicalDetailsUri(l).ToString()).ToList();
 
-                Assert.Equal(new[] { "http://filehippo.com/download_vlc/tech/", "http://filehippo.com/download_winrar/tech/" }, pages);
-                Assert.Equal(new[] { "VLC Media Player 2.2.2", "WinRAR 5.31" }, pages.Select(p => _server.GetDownloadTarget(new DownloadResourceIdentifier(p)).Title));
+                Assert.Equal(new[] { "http://filehippo.com/download_vlc/tech/", "http://filehippo.com/download_winrar/tech/", "http://filehippo.com/download_ccleaner/tech/" }, pages);
+                Assert.Equal(new[] { "VLC Media Player 2.2.2", "WinRAR 5.31", "CCleaner 5.16.5551" }, pages.Select(p => _server.GetDownloadTarget(new DownloadResourceIdentifier(p)).Title));
             }
             finally
             {

@@ -63,7 +63,8 @@ namespace UpdateBot2.FileHippo
 
                 String versionString = e.SelectSingleNode("./tr/td/h2/a").InnerText;
                 Version version = Version.ExtractVersionFromString(versionString);
-                String title = versionString.Substring(0, versionString.IndexOf(version.ToString()));
+                int versionAt = versionString.IndexOf(version.ToString());
+                String title = versionAt > -1 ? versionString.Substring(0, versionAt) : versionString;
                 
                 String pubExtracted = e.SelectSingleNode("./tr/td/em").InnerText;
                 String[] pubsize = parseSearchPagePublisherAndSize(pubExtracted);
@@ -101,7 +102,7 @@ namespace UpdateBot2.FileHippo
             double bytes = 0;
 
             HtmlNode versionDescPane = downloadPageQuery.DocumentNode.SelectSingleNode("//div[@id='progdesc']/div[@id='txt']/table");
-            foreach (HtmlNode e in versionDescPane.ChildNodes)
+            foreach (HtmlNode e in versionDescPane.Elements("tr"))
             {
                 String colName = e.SelectSingleNode("./td[1]").InnerText.Trim();
                 String colVal = e.SelectSingleNode("./td[2]").InnerText.Trim();
@@ -142,7 +143,7 @@ namespace UpdateBot2.FileHippo
 
             HtmlNode tableRows = updatePage.DocumentNode.SelectSingleNode("//div[@id='content-2col']/div/div/table");
 
-            foreach(HtmlNode e in tableRows.SelectNodes("./tr"))
+            foreach(HtmlNode e in tableRows.Elements("tr"))
             {
                 try
                 {
@@ -151,7 +152,7 @@ namespace UpdateBot2.FileHippo
 
                     if (!String.IsNullOrEmpty(linkURL))
                     {
-                        Uri dataPage = GetTechnicalDetailsUri(linkURL);
+                        Uri dataPage = GetTechnicalDetailsUri(new Uri(url, linkURL).AbsoluteUri);
 
                         updateQueryItems.Add(new DownloadResourceIdentifier(dataPage.ToString()));
                     }
@@ -263,7 +264,7 @@ namespace UpdateBot2.FileHippo
                 }
                 else
                 {
-                    return new Uri(referenceURI, "/tech/");
+                    return new Uri(referenceURI, path + "/tech/");
                 }
             }
         }

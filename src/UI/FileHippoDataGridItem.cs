@@ -26,17 +26,17 @@ namespace UpdateBot2.UI
             set 
             { 
                 _downloadProgress = value;
-                handler(this, new PropertyChangedEventArgs("DownloadProgress"));
-                handler(this, new PropertyChangedEventArgs("IsDownloadComplete"));
+                handler?.Invoke(this, new PropertyChangedEventArgs("DownloadProgress"));
+                handler?.Invoke(this, new PropertyChangedEventArgs("IsDownloadComplete"));
             }
         }
 
 
         public bool IsDownloadComplete { get { return DownloadProgress >= 100; } }
 
-        public bool IsChecked { get { return _isChecked; } set { _isChecked = value; handler(this, new PropertyChangedEventArgs("IsChecked")); } }
+        public bool IsChecked { get { return _isChecked; } set { _isChecked = value; handler?.Invoke(this, new PropertyChangedEventArgs("IsChecked")); } }
 
-        public DateTime WhenStarted { get { return _whenStarted; } set { _whenStarted = value; handler(this, new PropertyChangedEventArgs("WhenStarted")); } }
+        public DateTime WhenStarted { get { return _whenStarted; } set { _whenStarted = value; handler?.Invoke(this, new PropertyChangedEventArgs("WhenStarted")); } }
 
         public FileHippoDataGridItem(FileHippoDownload download) : base(download.ID, download.Title, download.IconURI, download.Publisher, download.DownloadURI, download.Filename, download.Size, download.MD5CheckSum) 
         {

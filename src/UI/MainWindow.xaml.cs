@@ -31,6 +31,8 @@ namespace UpdateBot2.UI
 
         private ObservableCollection<FileHippoDataGridItem> HippoData = new ObservableCollection<FileHippoDataGridItem>();
         private FileHippoUpdateChecker _checker = new FileHippoUpdateChecker();
+        // Technical pages still loading; the window goes back to Idle when the last one ends.
+        private int _pagesLoading = 0;
 
         public string StartUpURL { get; set; }
 
@@ -131,16 +133,27 @@ namespace UpdateBot2.UI
             if (Uri.IsWellFormedUriString(url, UriKind.Absolute) && new Uri(url).Host.ToLower().Equals("filehippo.com"))
             {
                 SetWindowStatus(WindowStatus.Loading);
+                _pagesLoading++;
                 Task.Factory.StartNew(() =>
                 {
                     // Beta and demo filtering comes from the settings current when the task
                     // starts.
                     FileHippoServer server = new FileHippoServer(Settings.Default.NoBetaPrograms, Settings.Default.NoDemoPrograms);
-                    FileHippoDownload hDownload = server.GetDownloadTarget(new DownloadResourceIdentifier(url)) as FileHippoDownload;
+                    try
+                    {
+                        FileHippoDownload hDownload = server.GetDownloadTarget(new DownloadResourceIdentifier(url)) as FileHippoDownload;
+                        Dispatcher.BeginInvoke(new Action(() => HippoData.Add(new FileHippoDataGridItem(hDownload))));
+                    }
+                    catch (Exception pageError)
+                    {
+                        Dispatcher.BeginInvoke(new Action(() => MessageBox.Show(pageError.Message, "Error Reaching WebPage", MessageBoxButton.OK, MessageBoxImage.Hand)));
+                    }
                     Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        HippoData.Add(new FileHippoDataGridItem(hDownload));
-                        SetWindowStatus(WindowStatus.Idle);
+                        if (--_pagesLoading == 0)
+                        {
+                            SetWindowStatus(WindowStatus.Idle);
+                        }
                     }));
                 });
             }
@@ -163,8 +176,16 @@ namespace UpdateBot2.UI
                     try
                     {
                         identifiers = server.ParseUpdateCheckerPage(pageURI);
+
+                        foreach (DownloadResourceIdentifier identifier in identifiers)
+                        {
+                            FileHippoDownload down = server.GetDownloadTarget(identifier) as FileHippoDownload;
+                            // Each row is posted as soon as it has been resolved, so rows show up one
+                            // at a time while the scan is still running.
+                            Dispatcher.BeginInvoke(new Action(() => HippoData.Add(new FileHippoDataGridItem(down))));
+                        }
                     }
-                    catch (WebException fourOfour)
+                    catch (Exception fourOfour)
                     {
                         Dispatcher.BeginInvoke(new Action(() =>
                         {
@@ -174,14 +195,6 @@ namespace UpdateBot2.UI
                         // The catch has already restored Idle, so returning here skips the final
                         // Idle update below.
                         return;
-                    }
-
-                    foreach (DownloadResourceIdentifier identifier in identifiers)
-                    {
-                        FileHippoDownload down = server.GetDownloadTarget(identifier) as FileHippoDownload;
-                        // Each row is posted as soon as it has been resolved, so rows show up one
-                        // at a time while the scan is still running.
-                        Dispatcher.BeginInvoke(new Action(() => HippoData.Add(new FileHippoDataGridItem(down))));
                     }
 
                     Dispatcher.BeginInvoke(new Action(() => SetWindowStatus(WindowStatus.Idle)));
@@ -211,6 +224,8 @@ namespace UpdateBot2.UI
             {
                 TaskbarItemInfo.ProgressState = TaskbarItemProgressState.Normal;
                 SetWindowStatus(WindowStatus.Downloading);
+                // Rows added while the batch runs wait for the next batch.
+                List<FileHippoDataGridItem> items = new List<FileHippoDataGridItem>(HippoData);
                 Task.Factory.StartNew(() =>
                 {
                     FileHippoServer server = new FileHippoServer(Settings.Default.NoBetaPrograms, Settings.Default.NoDemoPrograms);
@@ -221,9 +236,14 @@ namespace UpdateBot2.UI
                     // The server and its client are created fresh for each click, so these
                     // handlers are never attached twice to the same client.
                     server.HippoClient.DownloadProgressChanged += HippoClient_DownloadProgressChanged;
-                    server.HippoClient.DownloadFileCompleted += (downloadCompleteSender, downloadCompleteEvent) => autozone.Set();
+                    int failed = 0;
+                    server.HippoClient.DownloadFileCompleted += (downloadCompleteSender, downloadCompleteEvent) =>
+                    {
+                        failed += downloadCompleteEvent.Error != null ? 1 : 0;
+                        autozone.Set();
+                    };
 
-                    foreach (FileHippoDataGridItem item in HippoData)
+                    foreach (FileHippoDataGridItem item in items)
                     {
                         if (item.IsChecked)
                         {
@@ -244,7 +264,7 @@ namespace UpdateBot2.UI
                     Dispatcher.BeginInvoke(new Action(() =>
                     {
                         SetWindowStatus(WindowStatus.Idle);
-                        MessageBox.Show("All selected downloads are complete!");
+                        MessageBox.Show(failed == 0 ? "All selected downloads are complete!" : failed + " of the selected downloads failed.");
                     }));
                 });
             }

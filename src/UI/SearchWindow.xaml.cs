@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
+using UpdateBot2.DownloadSource;
 using UpdateBot2.FileHippo;
 
 namespace UpdateBot2.UI
@@ -24,9 +25,7 @@ namespace UpdateBot2.UI
         public new bool IsSelected
         {
             get { return _isSelected; }
-            // PropertyChanged is raised with no null check, so setting IsSelected before the grid
-            // binding has subscribed would throw.
-            set { _isSelected = value; PropertyChanged(this, new PropertyChangedEventArgs("IsSelected")); }
+            set { _isSelected = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsSelected")); }
         }
         private bool _isSelected = false;
         public FileHippoSearchResultDataGridItem(FileHippoSearchResult r) : base(
@@ -48,6 +47,8 @@ namespace UpdateBot2.UI
     public partial class SearchWindow : Window
     {
         ObservableCollection<FileHippoSearchResultDataGridItem> SearchData = new ObservableCollection<FileHippoSearchResultDataGridItem>();
+        // Counts the searches started; only the latest one may show its results.
+        int _searchNumber = 0;
         public SearchWindow()
         {
             InitializeComponent();
@@ -75,14 +76,28 @@ namespace UpdateBot2.UI
             // The query text is read here on the UI thread and captured, since the background task
             // cannot touch the textbox.
             var query = this.searchQueryTextbox.Text.Trim();
+            var search = ++_searchNumber;
             // The search runs off the UI thread; results are added to SearchData only through the
             // Dispatcher, because the bound ObservableCollection must be changed on the UI thread.
             Task.Factory.StartNew(() =>
               {
                   var fhsv = new FileHippoServer(UpdateBot2.Properties.Settings.Default.NoBetaPrograms, UpdateBot2.Properties.Settings.Default.NoDemoPrograms);
-                  var resultIDS = fhsv.Search(query, 10);
+                  List<DownloadResourceIdentifier> resultIDS;
+                  try
+                  {
+                      resultIDS = fhsv.Search(query, 10);
+                  }
+                  catch (Exception searchError)
+                  {
+                      Dispatcher.BeginInvoke(new Action(() => StatusMessage = searchError.Message));
+                      return;
+                  }
                   Dispatcher.BeginInvoke(new Action(() =>
                   {
+                      if (search != _searchNumber)
+                      {
+                          return;
+                      }
                       foreach (var r in resultIDS)
                       {
                           var handle = r as FileHippoSearchResult;

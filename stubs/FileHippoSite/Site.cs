@@ -122,7 +122,7 @@ namespace FileHippoSite
             if (request.Url.Host == "update.filehippo.com")
             {
                 return path == "/update/check/" ? page("<div><div><table>", listed.Where(p => isOutdated(p, request.QueryString[p.Name])).Select(p => String.Format(
-                    "<tr><td class=\"txt\"><h2><a href=\"http://filehippo.com/download_{0}/\">{1}</a></h2></td></tr>", p.Name, p.FullTitle)), "</table></div></div>") : null;
+                    "<tr><td class=\"txt\"><h2><a href=\"//filehippo.com/download_{0}/\">{1}</a></h2></td></tr>", p.Name, p.FullTitle)), "</table></div></div>") : null;
             }
             if (request.Url.Host != "filehippo.com")
             {
@@ -147,8 +147,8 @@ namespace FileHippoSite
                 case "tech":
                     return Encoding.UTF8.GetBytes(String.Format(
                         "<html><body><div id=\"dlbox\"><a href=\"/download_{0}/download/\">Download</a></div><div id=\"progdesc\"><table><tr><td><img src=\"{1}\"/></td></tr></table><div id=\"txt\"><table>"
-                        + "<tr><td>Title:</td><td>{2}</td></tr><tr><td>Filename:</td><td>{3}</td></tr><tr><td>File size:</td><td>{4} ({5} bytes)</td></tr>"
-                        + "<tr><td>Author:</td><td>{6} <a href=\"http://filehippo.com/\">Homepage</a></td></tr><tr><td>MD5 Checksum:</td><td>{7}</td></tr></table></div></div></body></html>",
+                        + "\n<tr><td>Title:</td><td>{2}</td></tr>\n<tr><td>Filename:</td><td>{3}</td></tr>\n<tr><td>File size:</td><td>{4} ({5} bytes)</td></tr>"
+                        + "\n<tr><td>Author:</td><td>{6} <a href=\"http://filehippo.com/\">Homepage</a></td></tr>\n<tr><td>MD5 Checksum:</td><td>{7}</td></tr>\n</table></div></div></body></html>",
                         program.Name, program.Icon, program.FullTitle, program.FileName, program.Megabytes, program.File.Length.ToString("N0", CultureInfo.InvariantCulture), program.Publisher, program.MD5));
                 case "download":
                     return Encoding.UTF8.GetBytes(String.Format("<html><body><a id=\"_ctl0_contentMain_lnkURL\" href=\"/download_{0}/file/\">Download</a></body></html>", program.Name));
