@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UpdateBot2.DownloadSource;
 using System.IO;
+using System.Net;
 using HtmlAgilityPack;
 
 namespace UpdateBot2.FileHippo
@@ -34,7 +35,7 @@ namespace UpdateBot2.FileHippo
 
         public override List<DownloadResourceIdentifier> Search(string programName, int limit)
         {
-            String url = "http://filehippo.com/search?q=" + UrlEncoder.UrlEncode(programName);
+            String url = "http://filehippo.com/search?q=" + WebUtility.UrlEncode(programName);
 
             List<DownloadResourceIdentifier> rdt = new List<DownloadResourceIdentifier>();
             Uri ROOT = new Uri("http://filehippo.com");
