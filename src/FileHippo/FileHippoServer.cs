@@ -37,14 +37,14 @@ namespace UpdateBot2.FileHippo
         {
             String url = "http://filehippo.com/search?q=" + WebUtility.UrlEncode(programName);
 
-            List<DownloadResourceIdentifier> rdt = new List<DownloadResourceIdentifier>();
-            Uri ROOT = new Uri("http://filehippo.com");
+            List<DownloadResourceIdentifier> identifiers = new List<DownloadResourceIdentifier>();
+            Uri hippoURI = new Uri("http://filehippo.com");
 
             // download the root web page
-            HtmlDocument wader = downloadPage(new Uri(url));
+            HtmlDocument searchPage = downloadPage(new Uri(url));
 
             //grab only the search results we need
-            HtmlNodeCollection results = wader.DocumentNode.SelectNodes("//div[@id='content-2col']/div/table");
+            HtmlNodeCollection results = searchPage.DocumentNode.SelectNodes("//div[@id='content-2col']/div/table");
 
             //if no results, return empty list
             if (results == null)
@@ -54,13 +54,13 @@ namespace UpdateBot2.FileHippo
 
             foreach (HtmlNode e in results)
             {
-                if (rdt.Count >= limit)
+                if (identifiers.Count >= limit)
                 {
                     break;
                 }
 
-                String y = e.SelectSingleNode("./tr/td/h2/a").GetAttributeValue("href", String.Empty);
-                Uri z = new Uri(ROOT, y);
+                String link = e.SelectSingleNode("./tr/td/h2/a").GetAttributeValue("href", String.Empty);
+                Uri programURI = new Uri(hippoURI, link);
 
                 String versionString = e.SelectSingleNode("./tr/td/h2/a").InnerText;
                 Version version = Version.ExtractVersionFromString(versionString);
@@ -74,12 +74,12 @@ namespace UpdateBot2.FileHippo
                 
                 String iconURL = e.SelectSingleNode("./tr/td/a/img").GetAttributeValue("src", String.Empty);
                 
-                FileHippoSearchResult temp = new FileHippoSearchResult(z, iconURL, version, title, pubsize[1], description, pubsize[0], versionString);
+                FileHippoSearchResult result = new FileHippoSearchResult(programURI, iconURL, version, title, pubsize[1], description, pubsize[0], versionString);
                 
-                rdt.Add(temp);
+                identifiers.Add(result);
             }
 
-            return rdt;
+            return identifiers;
         }
 
         public override DownloadTarget GetDownloadTarget(DownloadResourceIdentifier id)
@@ -202,20 +202,20 @@ namespace UpdateBot2.FileHippo
         {
             String filehippoDownloadPage = _hippoClient.DownloadString(pageURL);
 
-            HtmlDocument HtmlWader = new HtmlDocument();
-            HtmlWader.LoadHtml(filehippoDownloadPage);
+            HtmlDocument downloadDocument = new HtmlDocument();
+            downloadDocument.LoadHtml(filehippoDownloadPage);
 
-            HtmlNode node = HtmlWader.GetElementbyId("_ctl0_contentMain_lnkURL");
+            HtmlNode node = downloadDocument.GetElementbyId("_ctl0_contentMain_lnkURL");
             return node.GetAttributeValue("href", String.Empty);
         }
 
         private HtmlDocument downloadPage(Uri url)
         {
-            String foo = _hippoClient.DownloadString(url);
-            HtmlDocument wader = new HtmlDocument();
-            wader.LoadHtml(foo);
+            String html = _hippoClient.DownloadString(url);
+            HtmlDocument document = new HtmlDocument();
+            document.LoadHtml(html);
 
-            return wader;
+            return document;
         }
 
         private static double parseSize(string s)
@@ -278,11 +278,11 @@ namespace UpdateBot2.FileHippo
             int end = s.LastIndexOf('(');
             end = (end > -1) ? end : 0;
 
-            string temp1 = (start == 0) ? "" : s.Substring(0, start);
+            string publisher = (start == 0) ? "" : s.Substring(0, start);
             int len = (end-1) - start;
-            string temp2 = s.Substring(start + 1, len);
+            string size = s.Substring(start + 1, len);
 
-            return new String[2] { temp1.Trim(), temp2.Trim() };
+            return new String[2] { publisher.Trim(), size.Trim() };
         }
         #endregion HELPERS
     }

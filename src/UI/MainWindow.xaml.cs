@@ -185,12 +185,12 @@ namespace UpdateBot2.UI
                             Dispatcher.BeginInvoke(new Action(() => HippoData.Add(new FileHippoDataGridItem(down))));
                         }
                     }
-                    catch (Exception fourOfour)
+                    catch (Exception scanError)
                     {
                         Dispatcher.BeginInvoke(new Action(() =>
                         {
                             SetWindowStatus(WindowStatus.Idle);
-                            MessageBox.Show(fourOfour.Message, "Error Reaching WebPage", MessageBoxButton.OK, MessageBoxImage.Hand);
+                            MessageBox.Show(scanError.Message, "Error Reaching WebPage", MessageBoxButton.OK, MessageBoxImage.Hand);
                         }));
                         // The catch has already restored Idle, so returning here skips the final
                         // Idle update below.
@@ -232,7 +232,7 @@ namespace UpdateBot2.UI
                     // Signalled by DownloadFileCompleted so the loop below waits for one download
                     // to finish before starting the next; this keeps the downloads strictly
                     // sequential.
-                    AutoResetEvent autozone = new AutoResetEvent(false);
+                    AutoResetEvent downloadCompleted = new AutoResetEvent(false);
                     // The server and its client are created fresh for each click, so these
                     // handlers are never attached twice to the same client.
                     server.HippoClient.DownloadProgressChanged += HippoClient_DownloadProgressChanged;
@@ -240,7 +240,7 @@ namespace UpdateBot2.UI
                     server.HippoClient.DownloadFileCompleted += (downloadCompleteSender, downloadCompleteEvent) =>
                     {
                         failed += downloadCompleteEvent.Error != null ? 1 : 0;
-                        autozone.Set();
+                        downloadCompleted.Set();
                     };
 
                     foreach (FileHippoDataGridItem item in items)
@@ -250,17 +250,17 @@ namespace UpdateBot2.UI
                             item.WhenStarted = DateTime.Now;
                             // Cleared before each start so a leftover signal cannot let WaitOne
                             // return before this item's download has completed.
-                            autozone.Reset();
+                            downloadCompleted.Reset();
                             server.DownloadTargetAsync(item, new DirectoryInfo(dialog.SelectedPath));
                             // Blocks this background task, not the UI thread, until the completion
                             // handler calls Set.
-                            autozone.WaitOne();
+                            downloadCompleted.WaitOne();
                         }
                     }
 
                     // Closed only after the loop, when no download is still pending that could
                     // call Set.
-                    autozone.Close();
+                    downloadCompleted.Close();
                     Dispatcher.BeginInvoke(new Action(() =>
                     {
                         SetWindowStatus(WindowStatus.Idle);

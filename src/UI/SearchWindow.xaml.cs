@@ -81,11 +81,11 @@ namespace UpdateBot2.UI
             // Dispatcher, because the bound ObservableCollection must be changed on the UI thread.
             Task.Factory.StartNew(() =>
               {
-                  var fhsv = new FileHippoServer(UpdateBot2.Properties.Settings.Default.NoBetaPrograms, UpdateBot2.Properties.Settings.Default.NoDemoPrograms);
+                  var server = new FileHippoServer(UpdateBot2.Properties.Settings.Default.NoBetaPrograms, UpdateBot2.Properties.Settings.Default.NoDemoPrograms);
                   List<DownloadResourceIdentifier> resultIDS;
                   try
                   {
-                      resultIDS = fhsv.Search(query, 10);
+                      resultIDS = server.Search(query, 10);
                   }
                   catch (Exception searchError)
                   {
@@ -100,8 +100,8 @@ namespace UpdateBot2.UI
                       }
                       foreach (var r in resultIDS)
                       {
-                          var handle = r as FileHippoSearchResult;
-                          SearchData.Add(new FileHippoSearchResultDataGridItem(handle));
+                          var result = r as FileHippoSearchResult;
+                          SearchData.Add(new FileHippoSearchResultDataGridItem(result));
                       }
                       // The count is taken from the returned list, which was requested with 10 as
                       // its second argument.
@@ -120,10 +120,10 @@ namespace UpdateBot2.UI
                 var list = new List<FileHippoSearchResult>();
                 // Only rows the user ticked are returned; the list is rebuilt on every read, so
                 // callers get a fresh copy each time.
-                foreach(var i in SearchData)
+                foreach(var item in SearchData)
                 {
-                    if(i.IsSelected)
-                    list.Add(i);
+                    if(item.IsSelected)
+                    list.Add(item);
                 }
                 return list;
             }
