@@ -6,7 +6,7 @@ using System.Text;
 namespace UpdateBot2
 {
     /// <summary>
-    /// Allows that a version statement can be 'CLEAN-passable...'
+    /// A dotted version number, parsed leniently and compared slot by slot.
     /// </summary>
     public class Version : IComparable<Version>
     {
@@ -77,11 +77,8 @@ namespace UpdateBot2
         /// </summary>
         public int CompareTo(Version other)
         {
-            var thisobj = this;
-            var otherobj = other as Version;
-
-            var cnt = thisobj.Count;
-            var othercnt = otherobj.Count;
+            var cnt = Count;
+            var othercnt = other.Count;
 
             // The loop runs over the longer slot count; the first differing slot decides the
             // result, ranked as -1, 0 or 1 by long.CompareTo.
@@ -91,8 +88,8 @@ namespace UpdateBot2
             {
                 // Slots missing on the shorter side count as zero, so "1.2" and "1.2.0" compare
                 // equal and "1.2" is less than "1.2.1".
-                var slotvalThis = (i < cnt) ? long.Parse(thisobj.VersionSlots[i]) : 0L;
-                var slotvalOther = (i < othercnt) ? long.Parse(otherobj.VersionSlots[i]) : 0L;
+                var slotvalThis = (i < cnt) ? long.Parse(VersionSlots[i]) : 0L;
+                var slotvalOther = (i < othercnt) ? long.Parse(other.VersionSlots[i]) : 0L;
 
                 if (slotvalThis != slotvalOther)
                     return slotvalThis.CompareTo(slotvalOther);
@@ -112,7 +109,7 @@ namespace UpdateBot2
             var cnt = _versionSlots.Count;
             for (int i = 0; i < cnt; ++i)
             {
-                sb.Append(_versionSlots[i].ToString());
+                sb.Append(_versionSlots[i]);
                 if (i < cnt - 1)
                     sb.Append('.');
             }
@@ -147,22 +144,19 @@ namespace UpdateBot2
 
             // Keep only the digits of the version chunk.
             var sb = new StringBuilder();
-            var pass1 = string.Empty;
             foreach (var c in verChunk)
             {
                 // Only the ASCII digits 0 to 9, which long.Parse in CompareTo accepts.
                 if (c >= '0' && c <= '9')
                 {
                     sb.Append(c);
-
-                    pass1 = pass1 + c;
                 }
             }
 
             return sb.Length > 0 ? sb.ToString() : "0";
         }
         #endregion
-        #region New static methods.
+        #region static methods
         /// <summary>
         /// Extracts a dotted version number from the given string.
         /// </summary>

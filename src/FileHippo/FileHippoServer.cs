@@ -233,8 +233,7 @@ namespace UpdateBot2.FileHippo
 
         public static bool IsValidProgramPage(String url)
         {
-            Uri foo = null;
-            if (Uri.IsWellFormedUriString(url, UriKind.Absolute) && (foo = new Uri(url)).Host.ToLower().Equals("filehippo.com"))
+            if (Uri.IsWellFormedUriString(url, UriKind.Absolute) && new Uri(url).Host.ToLower().Equals("filehippo.com"))
             {
                 return true;
             }
